@@ -110,7 +110,7 @@ namespace BRARERIX.SPAuditDemo
     }
     
     /// <summary>
-    /// Holds display text, not the numeric id: "Name (Login)" when the user was cached, otherwise
+    /// Holds display text, not the numeric id: "Name (Login)" when the site knows the user, otherwise
     /// the id as a string.
     /// </summary>
     public string UserId
@@ -260,8 +260,17 @@ namespace BRARERIX.SPAuditDemo
       {
           SPCustomAuditEntry SPCAE = CustomAuditEntry;
           
-          // A user is only found if an earlier entry already cached it, so the first entry for
-          // each user shows the bare id and later ones show the name.
+          // Ids of zero or below are not looked up, so such entries always keep the numeric
+          // id.
+          if (SPCAE._SPAuditItem.UserId > 0 && !UsersCache.localCache.ContainsKey(SPCAE._SPAuditItem.UserId))
+          {
+              // GetByID is called only on a cache miss, limiting site lookups to one per
+              // distinct user id; a user the site doesn't know is cached as null.
+              UsersCache.AddUser(SPCAE._SPAuditItem.UserId, siteCollection.RootWeb.SiteUsers.GetByID(SPCAE._SPAuditItem.UserId));
+          }
+
+          // The user is looked up before this check, so every entry of a user the site knows,
+          // the first included, shows the name; the others show the bare id.
           Boolean BoolExist = UsersCache.findUser(SPCAE._SPAuditItem.UserId) != null ;
          
           if (BoolExist)
@@ -271,14 +280,6 @@ namespace BRARERIX.SPAuditDemo
           }
           else
           {
-              // Ids of zero or below are not looked up, so such entries always keep the numeric
-              // id.
-              if (SPCAE._SPAuditItem.UserId > 0)
-              {
-                  // GetByID is called only on a cache miss, limiting site lookups to one per
-                  // distinct user id.
-                  UsersCache.AddUser(SPCAE._SPAuditItem.UserId, siteCollection.RootWeb.SiteUsers.GetByID(SPCAE._SPAuditItem.UserId));
-              }
               SPCAE.UserId = SPCAE._SPAuditItem.UserId.ToString();
           }
 

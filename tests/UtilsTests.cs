@@ -84,4 +84,14 @@ public class UtilsTests
         Write("", 5, "<version>3</version>");
         Assert.Equal(new[] { "2.1", "N/A", "N/A", "<version>3</version>" }, Column(utils.getSiteCustomAuditTable(site, false), "Version"));
     }
+
+    [Fact]
+    public void UserShowsNameAndLoginWhenTheSiteKnowsIt()
+    {
+        Write("");
+        Write("");
+        Write("", -1);
+        Write("", 9);
+        Assert.Equal(new[] { "Ann (dom\\ann)", "Ann (dom\\ann)", "-1", "9" }, Column(utils.getSiteCustomAuditTable(site, false), "User"));
+    }
 }
