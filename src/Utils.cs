@@ -16,8 +16,6 @@ namespace BRARERIX.SPAuditDemo
         public DataTable getSiteCustomAuditTable(SPSite site, Boolean history)
         {
 
-            DataTable FilteredTable = new DataTable();
-
             //Get the audit logs for the site collection.
             SPAuditQuery query = new SPAuditQuery(site);
             // An unrestricted query returns the whole collection's audit log, which can be large.
@@ -37,10 +35,6 @@ namespace BRARERIX.SPAuditDemo
 
         public DataTable getListCustomAuditFilteredTable(SPSite site, SPList list)
         {
-
-            SPWeb web = site.RootWeb;
-
-            DataTable FilteredTable = new DataTable();
 
             //Get the audit logs for a list.
             SPAuditQuery query = new SPAuditQuery(site);
@@ -63,10 +57,6 @@ namespace BRARERIX.SPAuditDemo
 
         public DataTable getItemCustomAuditFilteredTable(SPSite site, SPListItem item)
         {
-
-            SPWeb web = site.RootWeb;
-
-            DataTable FilteredTable = new DataTable();
 
             //Get the audit logs for a list item.
             SPAuditQuery query = new SPAuditQuery(site);
@@ -91,8 +81,6 @@ namespace BRARERIX.SPAuditDemo
         /// </summary>
         public DataTable getWebCustomAuditFilteredTable(SPSite site, SPWeb web)
         {
-            DataTable FilteredTable = new DataTable();
-
             //Get the audit logs for a web.
             SPAuditEntryCollection AECollection = web.Audit.GetEntries();
             SPCustomAuditEntryCollection SPEventTable = new SPCustomAuditEntryCollection(site);
