@@ -258,34 +258,32 @@ namespace BRARERIX.SPAuditDemo
       /// </summary>
       public void Add(SPCustomAuditEntry CustomAuditEntry)
       {
-          SPCustomAuditEntry SPCAE = CustomAuditEntry;
-          
           // Ids of zero or below are not looked up, so such entries always keep the numeric
           // id.
-          if (SPCAE._SPAuditItem.UserId > 0 && !UsersCache.localCache.ContainsKey(SPCAE._SPAuditItem.UserId))
+          if (CustomAuditEntry._SPAuditItem.UserId > 0 && !UsersCache.localCache.ContainsKey(CustomAuditEntry._SPAuditItem.UserId))
           {
               // GetByID is called only on a cache miss, limiting site lookups to one per
               // distinct user id; a user the site doesn't know is cached as null.
-              UsersCache.AddUser(SPCAE._SPAuditItem.UserId, siteCollection.RootWeb.SiteUsers.GetByID(SPCAE._SPAuditItem.UserId));
+              UsersCache.AddUser(CustomAuditEntry._SPAuditItem.UserId, siteCollection.RootWeb.SiteUsers.GetByID(CustomAuditEntry._SPAuditItem.UserId));
           }
 
           // The user is looked up before this check, so every entry of a user the site knows,
           // the first included, shows the name; the others show the bare id.
-          Boolean BoolExist = UsersCache.findUser(SPCAE._SPAuditItem.UserId) != null ;
+          Boolean BoolExist = UsersCache.findUser(CustomAuditEntry._SPAuditItem.UserId) != null ;
          
           if (BoolExist)
           {
-               SPCAE.UserId = UsersCache.findUser(SPCAE._SPAuditItem.UserId).Name + " (" + UsersCache.findUser(SPCAE._SPAuditItem.UserId).LoginName + ")";
+               CustomAuditEntry.UserId = UsersCache.findUser(CustomAuditEntry._SPAuditItem.UserId).Name + " (" + UsersCache.findUser(CustomAuditEntry._SPAuditItem.UserId).LoginName + ")";
 
           }
           else
           {
-              SPCAE.UserId = SPCAE._SPAuditItem.UserId.ToString();
+              CustomAuditEntry.UserId = CustomAuditEntry._SPAuditItem.UserId.ToString();
           }
 
-          SPCAE.Version = ParseVersionNumber(SPCAE._SPAuditItem.EventData);
+          CustomAuditEntry.Version = ParseVersionNumber(CustomAuditEntry._SPAuditItem.EventData);
 
-          lstAE.Add(SPCAE);
+          lstAE.Add(CustomAuditEntry);
 
       }
 
@@ -358,16 +356,16 @@ namespace BRARERIX.SPAuditDemo
       /// <summary>
       /// Returns null when the id is not cached.
       /// </summary>
-      public SPUser findUser(int i)
+      public SPUser findUser(int UserId)
       {
 
           try
           {
-              SPUser Usert = null;
-              Boolean Succesful = localCache.TryGetValue(i, out Usert);
-              return Usert;
+              SPUser User = null;
+              localCache.TryGetValue(UserId, out User);
+              return User;
           }
-          catch (Exception ex)
+          catch
           {
               return null;
           }
